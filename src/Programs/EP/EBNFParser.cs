@@ -281,7 +281,7 @@ Help: call without arguments
             while (true)
             {
                 char s = GetChr_Space(DefStream);
-                if (s == CheckList[5].c2)
+                if (s == CheckList[(int)Token.Alternative].c2)
                 { // Alternative...
                     SetPos(SourceStream, defPos);
                     CheckResult n;
@@ -302,7 +302,7 @@ Help: call without arguments
 
                     // check brackets! =>
                     bool closing = false;
-                    for (int i = 6; i <= 10; i++)
+                    for (int i = (int)Token.Group; i <= (int)Token.End; i++)
                         if (s == CheckList[i].c2)
                             closing = true;
                     if (closing)
@@ -386,7 +386,7 @@ Help: call without arguments
         {
             CheckResult result = CheckResult.OK;
             Check_c1(Token.String);
-            char s = GetChr(DefStream), p = CheckList[1].c2;
+            char s = GetChr(DefStream), p = CheckList[(int)Token.String].c2;
             while (s != p)
             {
                 if (IsNewline(s))
@@ -413,7 +413,7 @@ Help: call without arguments
             char dc = GetChar(), sc = GetChr(SourceStream);
 
             char c;
-            if ((c = GetChr_Space(DefStream)) == CheckList[4].c2)
+            if ((c = GetChr_Space(DefStream)) == CheckList[(int)Token.Alt_Char].c2)
             {  // Alternative...
                 char dc2 = GetChar();
                 return CheckAltC(sc, dc, dc2);
@@ -444,7 +444,7 @@ Help: call without arguments
             int sn = (c = GetChr(SourceStream));
 
             char t = GetChr_Space(DefStream);
-            if (t == CheckList[4].c2)
+            if (t == CheckList[(int)Token.Alt_Char].c2)
             {  // Alternative...
                 int dn2 = GetCode();
                 return CheckAltC((char)sn, (char)dn, (char)dn2);
@@ -490,7 +490,7 @@ Help: call without arguments
                 else if (s == c2)
                     i--;
                 else
-                    for (int j = 1; j <= 2; j++)
+                    for (int j = (int)Token.String; j <= (int)Token.Char; j++)
                         if (s == CheckList[j].c1)
                             while ((s = GetChr(stream)) != CheckList[j].c2)
                                 if (IsNewline(s))
