@@ -412,8 +412,7 @@ Help: call without arguments
         {
             char dc = GetChar(), sc = GetChr(SourceStream);
 
-            char c;
-            if ((c = GetChr_Space(DefStream)) == CheckList[(int)Token.Alt_Char].c2)
+            if (GetChr_Space(DefStream) == CheckList[(int)Token.Alt_Char].c2)
             {  // Alternative...
                 char dc2 = GetChar();
                 return CheckAltC(sc, dc, dc2);
@@ -440,14 +439,12 @@ Help: call without arguments
         CheckResult CheckCode()
         {
             int dn = GetCode();
-            char c;
-            int sn = (c = GetChr(SourceStream));
+            char sn = GetChr(SourceStream);
 
-            char t = GetChr_Space(DefStream);
-            if (t == CheckList[(int)Token.Alt_Char].c2)
+            if (GetChr_Space(DefStream) == CheckList[(int)Token.Alt_Char].c2)
             {  // Alternative...
                 int dn2 = GetCode();
-                return CheckAltC((char)sn, (char)dn, (char)dn2);
+                return CheckAltC(sn, (char)dn, (char)dn2);
             }
 
             UnGetChr(DefStream);
