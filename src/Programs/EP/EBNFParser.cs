@@ -274,7 +274,7 @@ Help: call without arguments
         CheckResult Check()
         {
             CheckResult result;
-            long defPos = GetPos(SourceStream), sourcePos = defPos;
+            long termPos = GetPos(SourceStream), sourcePos = termPos;
 
             if ((result = CheckTerminal()) == CheckResult.OK)
                 sourcePos = GetPos(SourceStream);
@@ -283,7 +283,7 @@ Help: call without arguments
                 char s = GetChr_Space(DefStream);
                 if (s == CheckList[(int)Token.Alternative].c2)
                 { // Alternative...
-                    SetPos(SourceStream, defPos);
+                    SetPos(SourceStream, termPos);
                     CheckResult n;
                     if ((n = CheckTerminal()) != CheckResult.Fail)
                     { // Alternativsymbolfolge?
@@ -309,8 +309,8 @@ Help: call without arguments
                         break;
 
                     // other Terminals...
-                    defPos = sourcePos;
-                    SetPos(SourceStream, defPos);
+                    termPos = sourcePos;
+                    SetPos(SourceStream, termPos);
                     CheckResult n;
                     if ((n = CheckTerminal()) != CheckResult.Fail)
                     { // ok...
